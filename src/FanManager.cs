@@ -219,7 +219,7 @@ public class FanManager : MonoBehaviour {
     for (int i = 3; i >= 0; i--) {
       // Team one is placed right to left from the centre, team two left to right, so index 0 sits
       // next to the centre gap on both sides.
-      teamOne[i] = (GameObject) Instantiate (fanPrefab, new Vector3 (-distanceBetweenTeams - (distanceBetweenFans * (3 - i)), heightOnScreen, 0), transform.rotation);
+      teamOne[i] = (GameObject) Instantiate (fanPrefab, new Vector3 (-distanceBetweenTeams - (distanceBetweenFans * i), heightOnScreen, 0), transform.rotation);
       FanScript fan = teamOne[i].GetComponent<FanScript> ();
       // The fan at slot i gets the key and id from the team's current order.
       fan.setData (new Sprite[4], keysOne[teamOneIds[i]], teamOneIds[i], jumpTime, jumpDistance, i);
@@ -418,6 +418,7 @@ public class FanManager : MonoBehaviour {
     if (currentTeamRound == 1) {
       teamOneTime = 0;
       teamTwoTime = 0;
+      currentRoundScore = 0;
     }
 
     print ("On Round Begins");

@@ -111,7 +111,7 @@ public class FanScript : MonoBehaviour {
 
     // The first tween runs for jumpTime; its completion switches to the falling frames, and the
     // second tween returns the animation to idle.
-    transform.DOMoveY (startingY, jumpTime).SetEase (Ease.OutCubic).OnComplete (() => {
+    transform.DOMoveY (startingY + jumpDistance, jumpTime).SetEase (Ease.OutCubic).OnComplete (() => {
       ChangeAnimation (Animations.GoingDown);
       transform.DOMoveY (startingY, jumpTime).SetEase (Ease.InCubic).OnComplete (() => {
         isJumping = false;
@@ -155,9 +155,8 @@ public class FanScript : MonoBehaviour {
           break;
       }
 
-      // Wraps one frame before the end, so the last sprite in each array is never shown; the end
-      // of StartingJump moves on to GoingUp.
-      if (currentFrame >= tmpSprites.Length - 1) {
+      // Wraps after the last sprite in each array; the end of StartingJump moves on to GoingUp.
+      if (currentFrame >= tmpSprites.Length) {
         currentFrame = 0;
         if (currentAnimation == Animations.StartingJump) {
           ChangeAnimation (Animations.GoingUp);
