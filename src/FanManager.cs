@@ -193,10 +193,10 @@ public class FanManager : MonoBehaviour {
 
     if (haveJumpedTwo == 4) {
       currentRoundScore -= 1;
+      teamTwoTime = roundTimes[roundNumber] - roundCounter;
       OnRoundFinish ();
       print ("Punto equipo 2");
       applauseSource.Play ();
-      teamTwoTime = roundTimes[roundNumber] - roundCounter;
     }
 
   }
@@ -381,7 +381,7 @@ public class FanManager : MonoBehaviour {
           teamTwoStatRenderer.sprite = stat[1];
           break;
         case 0:
-          if (teamOneTime < teamTwoTime) {
+          if (teamOneTime <= teamTwoTime) {
             teamOneStatRenderer.sprite = stat[2];
             teamTwoStatRenderer.sprite = stat[3];
           } else {

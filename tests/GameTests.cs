@@ -193,17 +193,20 @@ public class GameTests {
   }
 
   [Theory]
-  [InlineData ("wave", 1, 0)]
-  [InlineData ("wrong", 0, 1)]
-  public void TiedRoundGoesByTimeAsTheCodeHasIt (string play, int teamOneScore, int teamTwoScore) {
-    // Both finished: team two's time is set only after the round is scored, so team one's is
-    // larger. Both failed: equal times go to team two. Either way the stats show it the same.
+  [InlineData ("wave")]
+  [InlineData ("wrong")]
+  public void TiedRoundGoesByTimeAndTheStatsShowWhoScored (string play) {
+    // Both finished at the same pace, or both failed: equal times, measured on this round's time
+    // and not the next one's, go to team two, and the stats show it.
+    Engine.Frame ();
+    Manager.roundTimes[1] = 8;
     Turn (play);
     Turn (play);
-    Assert.Equal (teamOneScore, Manager.teamOneScore);
-    Assert.Equal (teamTwoScore, Manager.teamTwoScore);
-    Assert.Equal ("tied", Manager.teamOneStatRenderer.sprite.name);
-    Assert.Equal ("lost", Manager.teamTwoStatRenderer.sprite.name);
+    Assert.Equal (Manager.teamOneTime, Manager.teamTwoTime);
+    Assert.Equal (0, Manager.teamOneScore);
+    Assert.Equal (1, Manager.teamTwoScore);
+    Assert.Equal ("lost", Manager.teamOneStatRenderer.sprite.name);
+    Assert.Equal ("tied", Manager.teamTwoStatRenderer.sprite.name);
   }
 
   [Fact]
