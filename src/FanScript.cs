@@ -89,8 +89,7 @@ public class FanScript : MonoBehaviour {
     // Each fan polls its own key and reports to the manager, which decides whether the press
     // counts.
     if (Input.GetKeyDown (key)) {
-      var fe = FindObjectOfType<FanManager> ();
-      fe.OnFanJumped (id, () => {
+      FindObjectOfType<FanManager> ().OnFanJumped (id, () => {
         OnCorrectKey ();
       }, () => {
         OnWrongKey ();
@@ -179,13 +178,12 @@ public class FanScript : MonoBehaviour {
   /// shows stats[2] and plays a winning one.
   /// </summary>
   public void changeStat (bool ? status = null) {
-    bool yes = true;
     if (status == null) {
       statRenderer.sprite = stats[0];
-    } else if (status == false && status != null) {
+    } else if (status == false) {
       statRenderer.sprite = stats[1];
       playSound (false);
-    } else if (status == yes && status != null) {
+    } else if (status == true) {
       statRenderer.sprite = stats[2];
       playSound (true);
     }
