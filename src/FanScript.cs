@@ -42,7 +42,7 @@ public class FanScript : MonoBehaviour {
 
   public SpriteRenderer renderer;
 
-  [Header ("Sounrd")]
+  [Header ("Sound")]
   public AudioClip[] sounds;
   public AudioSource soundSrc;
 
