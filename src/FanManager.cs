@@ -145,8 +145,7 @@ public class FanManager : MonoBehaviour {
 
     coolDownTimer = coolDown;
 
-    int i = 0;
-    int currentFanId = -1;
+    int fanPlace = -1;
     int team = id < 4 ? 1 : 2;
 
     int[] ids = team == 1 ? teamOneIds : teamTwoIds;
@@ -157,15 +156,15 @@ public class FanManager : MonoBehaviour {
 
     // Finds the fan's place in the shuffled order; that place must equal the number of teammates
     // who already jumped.
-    for (i = 0; i < 4; i++) {
+    for (int i = 0; i < 4; i++) {
       if (ids[i] == (team == 1 ? id : id - 4)) {
-        currentFanId = i;
+        fanPlace = i;
 
       }
     }
 
     // A wrong order ends the turn at once, with no point for this team.
-    if (currentFanId != (team == 1 ? haveJumpedOne : haveJumpedTwo)) {
+    if (fanPlace != (team == 1 ? haveJumpedOne : haveJumpedTwo)) {
       error ();
 
       OnRoundFinish ();
