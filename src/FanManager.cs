@@ -234,17 +234,6 @@ public class FanManager : MonoBehaviour {
 
   public void ScrambleFans (System.Action callback) {
     print ("Scrambling Fans");
-    int[] ids1 = (int[]) teamOneIds.Clone ();
-    int[] ids2 = (int[]) teamTwoIds.Clone ();
-    float[] toEnd = new float[8];
-    for (int i = 0; i < 4; i++) {
-      toEnd[i] = teamOne[ids1[i]].transform.position.x;
-    }
-
-    for (int i = 4; i < 8; i++) {
-      toEnd[i] = teamTwo[ids2[i - 4]].transform.position.x;
-    }
-
     RemoveStats ();
 
     // Only the team whose turn comes next is reshuffled, and not before the first round.
