@@ -418,8 +418,8 @@ public class FanManager : MonoBehaviour {
     cantmove = false;
   }
 
-  IEnumerator WaitAnd (float f, System.Action callback) {
-    yield return new WaitForSeconds (f);
+  IEnumerator WaitAnd (float seconds, System.Action callback) {
+    yield return new WaitForSeconds (seconds);
     callback ();
   }
 
